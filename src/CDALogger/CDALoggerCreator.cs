@@ -25,12 +25,9 @@ namespace CDALogger
         {
             Assembly assembly = typeof(CDALoggerCreator).Assembly;
             ILoggerRepository repository = LogManager.GetRepository(assembly);
-            lock (repository)
+            if (!repository.Configured)
             {
-                if (!repository.Configured)
-                {
-                    XmlConfigurator.Configure(repository);
-                }
+                XmlConfigurator.Configure(repository);
             }
             return LogManager.GetLogger(assembly, "OperationLogger");
         }

@@ -71,7 +71,7 @@ namespace CDAXmlExport
         private void backgroundWorker_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
             this.count = e.ProgressPercentage;
-            this.progressBar.Value = Math.Min(this.count, this.progressBar.Maximum);
+            this.progressBar.Value = this.count;
             this.labelProgress.Text = ProgressText();
         }
 
