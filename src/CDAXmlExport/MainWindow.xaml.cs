@@ -926,6 +926,10 @@ namespace CDAXmlExport
                         convertedDate = null;
                     }
                 }
+                else
+                {
+                    convertedDate = null;
+                }
             }
             else
             {
