@@ -1096,10 +1096,9 @@ namespace CDAXmlExport
         {
             outputFlg = true;
             // プログレスバー
-            using (ProgressForm form = progressForm = new ProgressForm(ProgressForm_DoWork, 100))
+            using (progressForm = new ProgressForm(ProgressForm_DoWork, 100))
             {
-                int maxCnt = outputDataList.Rows.Count;
-                progressForm._maxCount = maxCnt;
+                progressForm._maxCount = outputDataList.Rows.Count;
                 var result = progressForm.ShowDialog();
                 if (result == System.Windows.Forms.DialogResult.Cancel)
                 {
@@ -1111,7 +1110,7 @@ namespace CDAXmlExport
                 }
                 else if (result == System.Windows.Forms.DialogResult.OK)
                 {
-                    int result3 = (int)progressForm.Result;
+                    int workResult = (int)progressForm.Result;
                 }
                 progressForm.Dispose();
             }
