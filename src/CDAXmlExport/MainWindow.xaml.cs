@@ -512,7 +512,7 @@ namespace CDAXmlExport
                 DateTime dt;
                 if (DateTime.TryParse(dateFormatString, out dt))
                 {
-                    oldExamDateFrom = DateTime.Parse(dateFormatString).ToString("yyyy/MM/dd");
+                    oldExamDateFrom = dt.ToString("yyyy/MM/dd");
                 }
                 ExamDateFrom.Text = oldExamDateFrom;
             }
@@ -610,7 +610,7 @@ namespace CDAXmlExport
                 DateTime dt;
                 if (DateTime.TryParse(dateFormatString, out dt))
                 {
-                    oldExamDateTo = DateTime.Parse(dateFormatString).ToString("yyyy/MM/dd");
+                    oldExamDateTo = dt.ToString("yyyy/MM/dd");
                 }
                 ExamDateTo.Text = oldExamDateTo;
             }
@@ -707,7 +707,7 @@ namespace CDAXmlExport
                 DateTime dt;
                 if (DateTime.TryParse(dateFormatString, out dt))
                 {
-                    oldLastUpdateDateFrom = DateTime.Parse(dateFormatString).ToString("yyyy/MM/dd");
+                    oldLastUpdateDateFrom = dt.ToString("yyyy/MM/dd");
                 }
                 LastUpdateDateFrom.Text = oldLastUpdateDateFrom;
             }
@@ -800,7 +800,7 @@ namespace CDAXmlExport
                 DateTime dt;
                 if (DateTime.TryParse(dateFormatString, out dt))
                 {
-                    this.oldLastUpdateDateTo = DateTime.Parse(dateFormatString).ToString("yyyy/MM/dd");
+                    this.oldLastUpdateDateTo = dt.ToString("yyyy/MM/dd");
                 }
                 LastUpdateDateTo.Text = this.oldLastUpdateDateTo;
             }
@@ -893,7 +893,7 @@ namespace CDAXmlExport
         private string DateFormatConvert(string date, string format, bool complete)
         {
             String convertedDate = null;
-            System.Text.RegularExpressions.Regex complementYmd = new System.Text.RegularExpressions.Regex(@"\d{4}/\d{1,2}/\d{1,2}");
+            Regex complementYmd = new Regex(@"\d{4}/\d{1,2}/\d{1,2}");
 
             Regex numberdate = new Regex(@"\d{8}");    //８桁数値
 
@@ -920,7 +920,6 @@ namespace CDAXmlExport
                 DateTime dt;
                 if (DateTime.TryParse(convertedDate, out dt))
                 {
-                    dt = DateTime.Parse(convertedDate);
                     if (!dt.ToString("yyyy/MM/dd").Equals(convertedDate))
                     {
                         convertedDate = null;
