@@ -821,7 +821,7 @@ namespace CDAXmlExport
 
                 DataRowView row = (DataRowView)listViewResult.Items[selectedIndex];
 
-                bool selectValue = (!((bool)(row.Row["select"])) ? true : false);
+                bool selectValue = !(bool)row.Row["select"];
 
                 row.Row["select"] = selectValue;
 
@@ -1189,7 +1189,7 @@ namespace CDAXmlExport
                         //進捗状況を更新する
                         bgWorker.ReportProgress(i++);
                         this.totalCount++;
-                    };
+                    }
 
                     TimeSpan time = DateTime.Now - start;
                     this.operationLogger.InfoFormat("CDA出力 処理件数[{0}] 出力件数[{1}] エラー件数[{2}] 処理時間[{3:dd\\.hh\\:mm\\:ss\\.FFF}]", this.totalCount, this.successCount, this.errorCount, time);
